@@ -1,0 +1,83 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
+using Welbeno;
+using hhdspmcLib;
+using System.Text.RegularExpressions;
+namespace RecognizeMoney
+{
+    public class SerialMoneyReader
+    {
+        private Device device;
+        private Monitoring monitoring;
+        private SerialMonitor serialMonitor;
+        private OnWriteSerialPortHandle onWriteSerialPort;
+        public event OnWriteSerialPortHandle OnWriteSerialPortEvent
+        {
+            [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+            add
+            {
+                OnWriteSerialPortHandle handle = null;
+                // Lock-free subscribe: if another thread swaps the delegate between the read and
+                // the exchange, the loop retries with the newer value.
+                do
+                {
+                    handle = this.onWriteSerialPort;
+                }
+                while (Interlocked.CompareExchange<OnWriteSerialPortHandle>(ref this.onWriteSerialPort, (OnWriteSerialPortHandle)Delegate.Combine(handle, value), handle) != handle);
+            }
+            [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+            remove
+            {
+                OnWriteSerialPortHandle handle = null;
+                do
+                {
+                    handle = this.onWriteSerialPort;
+                }
+                while (Interlocked.CompareExchange<OnWriteSerialPortHandle>(ref this.onWriteSerialPort, (OnWriteSerialPortHandle)Delegate.Remove(handle, value), handle) != handle);
+            }
+        }
+        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnMonitorWrite(DateTime time, Array data)
+        {
+            List<byte> list = new List<byte>();
+            Match match = null;
+            IEnumerator enumerator = data.GetEnumerator();
+            try
+            {
+                while (enumerator.MoveNext())
+                {
+                    // Every element must be a boxed byte, or this unboxing cast throws.
+                    byte current = (byte)enumerator.Current;
+                    list.Add(current);
+                }
+            }
+            finally
+            {
+                IDisposable disposable = enumerator as IDisposable;
+                if (disposable != null)
+                {
+                    disposable.Dispose();
+                }
+            }
+            // Only the first run after "DJ" counts, and the lookbehind keeps the marker out of the
+            // match, so "DJ12.50" yields "12.50". Each write is parsed alone, so an amount split
+            // across two writes is never matched.
+            match = Regex.Match(Encoding.ASCII.GetString(list.ToArray()), @"(?<=DJ)[\d,.]+");
+            // Subscribers hear nothing when no amount follows the marker.
+            if (match.Length > 0 && this.onWriteSerialPort != null)
+            {
+                this.onWriteSerialPort(device.Port, match.Groups["0"].Value.ToDouble(0d));
+            }
+        }
+        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+        public void stop()
+        {
+            this.monitoring.Disconnect();
+        }
+    }
+}
