@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Drawing;
 using LogHelper;
-using M_Model.Models;
 using CommonHelper;
 using GlobalParams;
 
@@ -21,7 +20,7 @@ namespace RecognizeMoney
     public class HelperSerialPortAxCommMonitorX11 : IMoney
     {
         #region 常量变量声明
-        string GetMoney = "";
+        string GetMoney = @".*\+[0-9]+.*\[(?<Re>\d+)元\].*";
         AxCCommMonitorX CmmMonitor;
         string startWith = "";
         Control MainControl;

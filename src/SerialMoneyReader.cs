@@ -75,6 +75,15 @@ namespace RecognizeMoney
             }
         }
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
+        public void start(string portName)
+        {
+            this.serialMonitor = new SerialMonitor();
+            this.device = this.serialMonitor.Devices.First(d => d.Port == portName);
+            this.monitoring = new Monitoring();
+            this.monitoring.OnWrite += this.OnMonitorWrite;
+            this.monitoring.Connect(this.device);
+        }
+        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
         public void stop()
         {
             this.monitoring.Disconnect();
