@@ -94,6 +94,7 @@ namespace RecognizeMoney
                     }
 
                     //重新构造
+                    CmmMonitor.OnMonitor -= new AxCommMonitorX11.ICommMonitorXEvents_OnMonitorEventHandler(this.onCmmM_OnMonitor);
                     this.MainControl.Controls.Remove(CmmMonitor);
                     InitCommMonitorX(false);
                 }
@@ -177,9 +178,10 @@ namespace RecognizeMoney
                     case 4://启动监听成功
                         // A write-port subscriber takes the raw text exclusively; while one is
                         // attached, amount recognition is skipped and RecognizeEvent never fires.
-                        if (OnWriteSerialPortEvent != null)
+                        OnWriteSerialPortHandleOCX write = OnWriteSerialPortEvent;
+                        if (write != null)
                         {
-                            OnWriteSerialPortEvent(evt.sPortName, str);
+                            write(evt.sPortName, str);
                         }
                         else
                         {
@@ -193,9 +195,10 @@ namespace RecognizeMoney
                                 // as an invalid amount.
                                 if (!decimal.TryParse(ms[ms.Count - 1].Groups["Re"].Value, out _money))
                                     _money = decimal.MinValue;
-                                if (RecognizeEvent != null)
+                                RecognizeHandle recognize = RecognizeEvent;
+                                if (recognize != null)
                                 {
-                                    RecognizeEvent(_money, null);
+                                    recognize(_money, null);
                                 }
                             }
                         }

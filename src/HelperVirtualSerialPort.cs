@@ -81,8 +81,12 @@ namespace RecognizeMoney
                     // Without an input port name nothing is opened and no timer is started.
                     return;
                 }
-                // On a restart the previous port is closed first so the same port name can be
-                // opened again.
+                // On a restart the previous timer is stopped and the previous port closed first,
+                // so the same port name can be opened again and only one timer reads it.
+                if (null != _ReadTimer)
+                {
+                    _ReadTimer.Dispose();
+                }
                 if (null != _sp)
                 {
                     _sp.Close();
@@ -229,8 +233,9 @@ namespace RecognizeMoney
                 if (null != matches && matches.Count > 0 && decimal.TryParse(matches[matches.Count - 1].Groups["money"].Value, out money))
                 {
                     var tt = money.ToString("0.00");
-                    if (null != _RecognizeEventHnadle)
-                        _RecognizeEventHnadle(money, this);
+                    RecognizeHandle handle = _RecognizeEventHnadle;
+                    if (null != handle)
+                        handle(money, this);
                 }
 
             }

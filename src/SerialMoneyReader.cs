@@ -69,9 +69,10 @@ namespace RecognizeMoney
             // across two writes is never matched.
             match = Regex.Match(Encoding.ASCII.GetString(list.ToArray()), @"(?<=DJ)[\d,.]+");
             // Subscribers hear nothing when no amount follows the marker.
-            if (match.Length > 0 && this.onWriteSerialPort != null)
+            OnWriteSerialPortHandle handle = this.onWriteSerialPort;
+            if (match.Length > 0 && handle != null)
             {
-                this.onWriteSerialPort(device.Port, match.Groups["0"].Value.ToDouble(0d));
+                handle(device.Port, match.Groups["0"].Value.ToDouble(0d));
             }
         }
         [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
