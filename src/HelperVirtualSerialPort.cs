@@ -18,7 +18,7 @@ namespace RecognizeMoney
         /// <summary>
         /// 识别器事件
         /// </summary>
-        private RecognizeHandle _RecognizeEventHnadle;
+        private RecognizeHandle _RecognizeEventHandle;
 
         /// <summary>
         /// 事件
@@ -31,10 +31,10 @@ namespace RecognizeMoney
                 do
                 {
                     handle = value;
-                    prev = _RecognizeEventHnadle;
+                    prev = _RecognizeEventHandle;
                     // If another thread changed the field between the read and the swap, the loop
                     // retries, so concurrent subscribers are not lost.
-                    result = (RecognizeHandle)System.Threading.Interlocked.CompareExchange(ref _RecognizeEventHnadle,
+                    result = (RecognizeHandle)System.Threading.Interlocked.CompareExchange(ref _RecognizeEventHandle,
                  (RecognizeHandle)Delegate.Combine(prev, handle), prev);
                 }
                 while (result != prev);
@@ -45,10 +45,10 @@ namespace RecognizeMoney
                 RecognizeHandle handle, prev, result;
                 do
                 {
-                    prev = (RecognizeHandle)_RecognizeEventHnadle;
+                    prev = (RecognizeHandle)_RecognizeEventHandle;
                     handle = (RecognizeHandle)Delegate.Remove(prev, value);
                     // Same retry loop as add, so a concurrent add is not undone by this removal.
-                    result = (RecognizeHandle)System.Threading.Interlocked.CompareExchange(ref _RecognizeEventHnadle, handle, prev);
+                    result = (RecognizeHandle)System.Threading.Interlocked.CompareExchange(ref _RecognizeEventHandle, handle, prev);
                 }
                 while (result != prev);
             }
@@ -66,16 +66,16 @@ namespace RecognizeMoney
             try
             {
                 //获取串口协议
-                string SR = GlobalParams.GlobalStatic.Ins.SerailMoitorSRegex;
+                string pattern = GlobalParams.GlobalStatic.Ins.SerailMoitorSRegex;
                 // A blank setting keeps the default pattern from the constructor.
-                if (!string.IsNullOrWhiteSpace(SR))
+                if (!string.IsNullOrWhiteSpace(pattern))
                 {
-                    _serialMonitorRegex = SR;
+                    _serialMonitorRegex = pattern;
                 }
 
                 //打开屏幕串口
                 string portName = GlobalParams.GlobalStatic.Ins.VirtualPortNameIn;
-                int bauRate = GlobalParams.GlobalStatic.Ins.VirtualPortBaurateIn;
+                int baudRate = GlobalParams.GlobalStatic.Ins.VirtualPortBaurateIn;
                 if (string.IsNullOrWhiteSpace(portName))
                 {
                     // Without an input port name nothing is opened and no timer is started.
@@ -95,7 +95,7 @@ namespace RecognizeMoney
                 }
                 _sp = new System.IO.Ports.SerialPort();
                 _sp.PortName = portName;
-                _sp.BaudRate = bauRate;
+                _sp.BaudRate = baudRate;
                 _sp.Open();
 
                 //创建定时读取
@@ -106,7 +106,7 @@ namespace RecognizeMoney
                 //打开调度串口
                 portName = GlobalParams.GlobalStatic.Ins.VirtualPortNameOut;
                 // A baud rate of zero or less falls back to 9600.
-                bauRate = GlobalParams.GlobalStatic.Ins.VirtualPortBaurateOut > 0 ? GlobalParams.GlobalStatic.Ins.VirtualPortBaurateOut : 9600;
+                baudRate = GlobalParams.GlobalStatic.Ins.VirtualPortBaurateOut > 0 ? GlobalParams.GlobalStatic.Ins.VirtualPortBaurateOut : 9600;
                 // "dev_" means there is no output port. Input reading keeps running.
                 if (string.IsNullOrWhiteSpace(portName) || portName == "dev_")
                 {
@@ -120,7 +120,7 @@ namespace RecognizeMoney
                 }
                 _spscoller = new System.IO.Ports.SerialPort();
                 _spscoller.PortName = portName;
-                _spscoller.BaudRate = bauRate;
+                _spscoller.BaudRate = baudRate;
                 _spscoller.Open();
             }
             catch (Exception ex)
@@ -134,7 +134,7 @@ namespace RecognizeMoney
         /// <summary>
         /// 主线程阻塞锁
         /// </summary>
-        private int collChageSync = 0;
+        private int readingSync = 0;
 
         /// <summary>
         /// 定时读取实现
@@ -146,7 +146,7 @@ namespace RecognizeMoney
             // Timer ticks run on pool threads and can overlap, since one tick sleeps at least 200
             // ms against a 100 ms interval. A tick that finds the flag already set returns at
             // once, so only one tick reads the port at a time.
-            if (System.Threading.Interlocked.Exchange(ref collChageSync, 1) == 1)//主线程锁定,直接退出
+            if (System.Threading.Interlocked.Exchange(ref readingSync, 1) == 1)//主线程锁定,直接退出
             {
                 return;
             }
@@ -162,19 +162,19 @@ namespace RecognizeMoney
                     // Each Read fills this buffer and its bytes are appended to the list. The loop
                     // stops when Read returns 0 or throws, and a 100 ms read timeout throws once
                     // the port goes quiet.
-                    byte[] bytesreader = new byte[1024];//定义接收大小,兼容不同的读出字节长度
+                    byte[] buffer = new byte[1024];//定义接收大小,兼容不同的读出字节长度
                     try
                     {
                         //读取串口的结果
                         _sp.ReadTimeout = 100;
-                        bytes = _sp.Read(bytesreader, 0, bytesreader.Length);//接收
+                        bytes = _sp.Read(buffer, 0, buffer.Length);//接收
                         if (bytes <= 0)
                         {
                             break;
                         }
                         for (i = 0; i < bytes; i++)
                         {
-                            list.Add(bytesreader[i]);
+                            list.Add(buffer[i]);
                         }
                     }
                     catch
@@ -192,10 +192,10 @@ namespace RecognizeMoney
                 }
 
                 //默认字符串元素组合
-                string dd = Encoding.Default.GetString(list.ToArray());
+                string text = Encoding.Default.GetString(list.ToArray());
 
                 LogHelper.Log.Info("HelperVirtualSerialPort:[step-0]" + BitConverter.ToString(list.ToArray()), null);
-                LogHelper.Log.Info("HelperVirtualSerialPort:[step-1]" + dd, null);
+                LogHelper.Log.Info("HelperVirtualSerialPort:[step-1]" + text, null);
 
                 //广播转发
                 try
@@ -226,14 +226,14 @@ namespace RecognizeMoney
 
                 decimal money = 0;
 
-                System.Text.RegularExpressions.MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(dd, _serialMonitorRegex);
+                System.Text.RegularExpressions.MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(text, _serialMonitorRegex);
                 // Only the last match is used. For the text "A+3 [100元]" the default pattern gives
                 // 100. If the pattern has no "money" group or the value does not parse, no event
                 // is raised.
                 if (null != matches && matches.Count > 0 && decimal.TryParse(matches[matches.Count - 1].Groups["money"].Value, out money))
                 {
                     var tt = money.ToString("0.00");
-                    RecognizeHandle handle = _RecognizeEventHnadle;
+                    RecognizeHandle handle = _RecognizeEventHandle;
                     if (null != handle)
                         handle(money, this);
                 }
@@ -247,7 +247,7 @@ namespace RecognizeMoney
             finally
             {
                 // Clearing the flag here lets the next tick run even after an exception.
-                System.Threading.Interlocked.Exchange(ref collChageSync, 0);//处理完成以后将主线程释放
+                System.Threading.Interlocked.Exchange(ref readingSync, 0);//处理完成以后将主线程释放
             }
         }
 
