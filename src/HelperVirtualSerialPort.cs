@@ -27,15 +27,14 @@ namespace RecognizeMoney
         {
             add
             {
-                RecognizeHandle handle, prev, result;
+                RecognizeHandle prev, result;
                 do
                 {
-                    handle = value;
                     prev = _RecognizeEventHandle;
                     // If another thread changed the field between the read and the swap, the loop
                     // retries, so concurrent subscribers are not lost.
-                    result = (RecognizeHandle)System.Threading.Interlocked.CompareExchange(ref _RecognizeEventHandle,
-                 (RecognizeHandle)Delegate.Combine(prev, handle), prev);
+                    result = System.Threading.Interlocked.CompareExchange(ref _RecognizeEventHandle,
+                 (RecognizeHandle)Delegate.Combine(prev, value), prev);
                 }
                 while (result != prev);
             }
@@ -45,10 +44,10 @@ namespace RecognizeMoney
                 RecognizeHandle handle, prev, result;
                 do
                 {
-                    prev = (RecognizeHandle)_RecognizeEventHandle;
+                    prev = _RecognizeEventHandle;
                     handle = (RecognizeHandle)Delegate.Remove(prev, value);
                     // Same retry loop as add, so a concurrent add is not undone by this removal.
-                    result = (RecognizeHandle)System.Threading.Interlocked.CompareExchange(ref _RecognizeEventHandle, handle, prev);
+                    result = System.Threading.Interlocked.CompareExchange(ref _RecognizeEventHandle, handle, prev);
                 }
                 while (result != prev);
             }
@@ -232,7 +231,6 @@ namespace RecognizeMoney
                 // is raised.
                 if (null != matches && matches.Count > 0 && decimal.TryParse(matches[matches.Count - 1].Groups["money"].Value, out money))
                 {
-                    var tt = money.ToString("0.00");
                     RecognizeHandle handle = _RecognizeEventHandle;
                     if (null != handle)
                         handle(money, this);
