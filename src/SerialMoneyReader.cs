@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using Welbeno;
@@ -18,7 +16,6 @@ namespace RecognizeMoney
         private OnWriteSerialPortHandle onWriteSerialPort;
         public event OnWriteSerialPortHandle OnWriteSerialPortEvent
         {
-            [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             add
             {
                 OnWriteSerialPortHandle handle = null;
@@ -30,7 +27,6 @@ namespace RecognizeMoney
                 }
                 while (Interlocked.CompareExchange<OnWriteSerialPortHandle>(ref this.onWriteSerialPort, (OnWriteSerialPortHandle)Delegate.Combine(handle, value), handle) != handle);
             }
-            [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
             remove
             {
                 OnWriteSerialPortHandle handle = null;
@@ -41,33 +37,18 @@ namespace RecognizeMoney
                 while (Interlocked.CompareExchange<OnWriteSerialPortHandle>(ref this.onWriteSerialPort, (OnWriteSerialPortHandle)Delegate.Remove(handle, value), handle) != handle);
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
         private void OnMonitorWrite(DateTime time, Array data)
         {
             List<byte> list = new List<byte>();
-            Match match = null;
-            IEnumerator enumerator = data.GetEnumerator();
-            try
+            // Every element must be a boxed byte, or this unboxing cast throws.
+            foreach (byte current in data)
             {
-                while (enumerator.MoveNext())
-                {
-                    // Every element must be a boxed byte, or this unboxing cast throws.
-                    byte current = (byte)enumerator.Current;
-                    list.Add(current);
-                }
-            }
-            finally
-            {
-                IDisposable disposable = enumerator as IDisposable;
-                if (disposable != null)
-                {
-                    disposable.Dispose();
-                }
+                list.Add(current);
             }
             // Only the first run after "DJ" counts, and the lookbehind keeps the marker out of the
             // match, so "DJ12.50" yields "12.50". Each write is parsed alone, so an amount split
             // across two writes is never matched.
-            match = Regex.Match(Encoding.ASCII.GetString(list.ToArray()), @"(?<=DJ)[\d,.]+");
+            Match match = Regex.Match(Encoding.ASCII.GetString(list.ToArray()), @"(?<=DJ)[\d,.]+");
             // Subscribers hear nothing when no amount follows the marker.
             OnWriteSerialPortHandle handle = this.onWriteSerialPort;
             if (match.Length > 0 && handle != null)
@@ -75,7 +56,6 @@ namespace RecognizeMoney
                 handle(device.Port, match.Groups["0"].Value.ToDouble(0d));
             }
         }
-        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
         public void start(string portName)
         {
             this.serialMonitor = new SerialMonitor();
@@ -84,7 +64,6 @@ namespace RecognizeMoney
             this.monitoring.OnWrite += this.OnMonitorWrite;
             this.monitoring.Connect(this.device);
         }
-        [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
         public void stop()
         {
             this.monitoring.Disconnect();
