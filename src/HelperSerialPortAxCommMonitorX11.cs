@@ -20,7 +20,7 @@ namespace RecognizeMoney
     public class HelperSerialPortAxCommMonitorX11 : IMoney
     {
         #region 常量变量声明
-        string GetMoney = @".*\+[0-9]+.*\[(?<Re>\d+)元\].*";
+        string moneyRegex = @".*\+[0-9]+.*\[(?<Re>\d+)元\].*";
         AxCCommMonitorX CmmMonitor;
         string startWith = "";
         Control MainControl;
@@ -80,12 +80,12 @@ namespace RecognizeMoney
                     {
                         string mapFile = Path.Combine(GlobalParams.GlobalMemory.AppStartPath, @"Recg\Vending [量飞1146C EC012] [G].m");
                         string RecgPath = Path.Combine(GlobalParams.GlobalMemory.AppStartPath, "Recg");
-                        StringBuilder sb4 = new StringBuilder();
+                        StringBuilder command = new StringBuilder();
                         // Overwrites (/Y) the map file in Recg with the copy from Map_All. The
                         // batch runs in Recg and is awaited, so the file is in place before the
                         // retry. If the copy fails, the retry still happens.
-                        sb4.AppendLine("copy /Y \"Map_All\\Vending [量飞1146C EC012] [G].m\" \"" + mapFile + "\"");
-                        if (CommonHelper.cmdHelper.WriteCMDContent(sb4.ToString(), RecgPath))
+                        command.AppendLine("copy /Y \"Map_All\\Vending [量飞1146C EC012] [G].m\" \"" + mapFile + "\"");
+                        if (CommonHelper.cmdHelper.WriteCMDContent(command.ToString(), RecgPath))
                             CommonHelper.ProcessHelper.StartProcessWaitForExit(RecgPath, "Cmd.bat");
                     }
                     catch (Exception exm)
@@ -110,20 +110,19 @@ namespace RecognizeMoney
             StartService(GlobalStatic.Ins.LedSerialPortMoney);//串口
         }
 
-        private void StartService(string notAuto)
+        private void StartService(string ports)
         {
             try
             {
                 // On an exception here, Active keeps its previous value.
-                isActived = CmmMonitor.StartMonitor(startWith, notAuto, false);
+                isActived = CmmMonitor.StartMonitor(startWith, ports, false);
                 string err = "";
                 if (!isActived)
                 {
                     // The message starts with the numeric code. Only the listed codes get text
                     // appended; any other code is logged as the bare number.
                     err = "" + CmmMonitor.LastError;
-                    var le = CmmMonitor.LastError;
-                    switch (le)
+                    switch (CmmMonitor.LastError)
                     {
                         case -255://鉴权失败
                             err += "鉴权失败";
@@ -185,7 +184,7 @@ namespace RecognizeMoney
                         }
                         else
                         {
-                            var ms = Regex.Matches(str, GetMoney);
+                            var ms = Regex.Matches(str, moneyRegex);
                             if (ms.Count > 0)
                             {
                                 decimal _money;
